@@ -250,11 +250,9 @@ namespace ValreVo
             {
                 myComPort.Open();
             }
-            catch (System.UnauthorizedAccessException e)
+            catch (Exception e) when (e is UnauthorizedAccessException || e is System.IO.IOException)
             {
                 Console.WriteLine(e.Message);
-                // Only UnauthorizedAccessException is caught; other open failures, such as a
-                // missing port name, escape the constructor.
                 MessageBox.Show("COM Port: " + myComPort.PortName + " is already in use or is not available");
             };
             if (myComPort.IsOpen)

@@ -46,6 +46,7 @@ namespace ValreVo
         public StringParser(USBConnection USBConn, MainWin APPWIN) {
             myUsbDevice = USBConn;
             AppWin = APPWIN;
+            TheMultiLaser = APPWIN.MyMultiLaser;
             instanceCount++;
             myID = instanceCount;
         }
@@ -57,6 +58,7 @@ namespace ValreVo
         public StringParser(RS232Connection RS232Conn, MainWin APPWIN)
         {
             AppWin = APPWIN;
+            TheMultiLaser = APPWIN.MyMultiLaser;
             myRS232 = RS232Conn;
         }
 
@@ -237,8 +239,7 @@ namespace ValreVo
 
                             case ("DELAY"):
                                 // DELAY, TEC and IL update the shared system object rather than
-                                // the module; TheMultiLaser is only set after a system line has
-                                // been parsed, so before that it may still be null here.
+                                // the module.
                                 TheMultiLaser.CDRHDelay = Convert.ToInt32(Value);
                                 break;
 

@@ -231,9 +231,7 @@ namespace ValreVo
             }
 
             StringBuilder hexString = new StringBuilder();
-            // The loop stops at length, not offset + length, so a nonzero offset produces length -
-            // offset bytes.
-            for (int counter = offset; counter < length; counter++)
+            for (int counter = offset; counter < offset + length; counter++)
             {
                 // With the prefix flag set each byte is written as " 0xNN", so the result begins
                 // with a space.
