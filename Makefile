@@ -7,7 +7,6 @@ DEVICE = mono stubs/MultiLaserDevice/$(OUT)/MultiLaserDevice.exe stubs/MultiLase
 TTY = /tmp/ttyMultiLaser
 USB_PORT = 5201
 TDIR = stubs
-export MONO_IOMAP = all
 
 .PHONY: build test run install-driver clean
 

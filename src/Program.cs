@@ -11,6 +11,8 @@ namespace ValreVo
         [STAThread]
         static void Main()
         {
+            // The connections log through log4net; this sends their messages to the console.
+            log4net.Config.BasicConfigurator.Configure();
             Application.EnableVisualStyles();
             Application.Run(new AppForm());
         }
