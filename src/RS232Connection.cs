@@ -139,9 +139,11 @@ namespace ValreVo
             if ((connectionLost == true) && (connectionLostUserInformed == false))
             {
                 connectionLostUserInformed = true;
-                // MessageBox.Show blocks this timer callback until the user closes it, while the
-                // timer keeps firing on other threads.
-                MessageBox.Show("The RS-232 connection with a Jalrilia VersaLase has been lost, please check connections.");
+                // The message is shown on the window's thread, so this timer callback goes on.
+                AppWin.BeginInvoke((MethodInvoker)delegate
+                {
+                    MessageBox.Show("The RS-232 connection with a Jalrilia VersaLase has been lost, please check connections.");
+                });
             }
             //
             //  Assemble Multiple byte packets

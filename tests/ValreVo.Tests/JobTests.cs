@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Configuration.Install;
 using System.Diagnostics;
 using System.IO;
@@ -62,8 +63,10 @@ namespace ValreVo.Tests
             stream.Flush();
         }
 
-        [Fact]
-        public void Rs232WindowSendsTheQueryCycleAndParsesTheReplies()
+        /// <summary>
+        /// Runs a test with a device behind a pseudo-terminal: socat, on its standard input and output.
+        /// </summary>
+        private static void WithSerialDevice(Action<string, Process> test)
         {
             string tty = Path.Combine(Path.GetTempPath(), "ttyValreVoTest" + Guid.NewGuid().ToString("N"));
             ProcessStartInfo start = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + tty + " STDIO");
@@ -75,22 +78,64 @@ namespace ValreVo.Tests
                 try
                 {
                     WaitFor(() => File.Exists(tty));
-                    MainWin win = new MainWin(null, tty, null);
-                    win.Show();
-                    Assert.Equal("?gui1\r", ReceiveLine(device.StandardOutput.BaseStream));
-
-                    Send(device.StandardInput.BaseStream, "\r?GUI1=0*0*2*1*2.10*1.4\r\r1.?LP=12.5\r");
-                    WaitFor(() => win.LaserA.LaserPower == 12.5);
-                    Assert.Equal(1, win.MyMultiLaser.LaserAType);
-                    Assert.Equal(2, win.MyMultiLaser.LaserBType);
-                    Assert.Equal("?gui2\r", ReceiveLine(device.StandardOutput.BaseStream));
-                    win.Close();
+                    test(tty, device);
                 }
                 finally
                 {
                     device.Kill();
                 }
             }
+        }
+
+        [Fact]
+        public void Rs232WindowSendsTheQueryCycleAndParsesTheReplies()
+        {
+            WithSerialDevice((tty, device) =>
+            {
+                MainWin win = new MainWin(null, tty, null);
+                win.Show();
+                Assert.Equal("?gui1\r", ReceiveLine(device.StandardOutput.BaseStream));
+
+                Send(device.StandardInput.BaseStream, "\r?GUI1=0*0*2*1*2.10*1.4\r\r1.?LP=12.5\r");
+                WaitFor(() => win.LaserA.LaserPower == 12.5);
+                Assert.Equal(1, win.MyMultiLaser.LaserAType);
+                Assert.Equal(2, win.MyMultiLaser.LaserBType);
+                Assert.Equal("?gui2\r", ReceiveLine(device.StandardOutput.BaseStream));
+                win.Close();
+            });
+        }
+
+        [Fact]
+        public void Rs232TellsTheUserOnceOnTheWindowsThreadThatTheConnectionWasLost()
+        {
+            WithSerialDevice((tty, device) =>
+            {
+                MainWin win = new MainWin(null, tty, null);
+                win.Show();
+                Stream commands = device.StandardOutput.BaseStream;
+                Assert.Equal("?gui1\r", ReceiveLine(commands));
+                win._STATE_0 = serialState.PERIODIC_QUERIES;
+
+                // Mono shows a message box as a form of this type; each one is noted with whether
+                // it is on this thread, then closed.
+                Dictionary<Form, bool> messages = new Dictionary<Form, bool>();
+                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+                closer.Tick += (sender, e) =>
+                {
+                    foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && !messages.ContainsKey(f)).ToList())
+                    {
+                        messages[message] = !message.InvokeRequired;
+                        message.BeginInvoke((MethodInvoker)message.Close);
+                    }
+                };
+                closer.Start();
+                WaitFor(() => messages.Count > 0, 30);
+                Assert.Equal("?gui2\r", ReceiveLine(commands));
+                Assert.Equal("?bpt\r", ReceiveLine(commands, 30));
+                Assert.Equal(new[] { true }, messages.Values);
+                closer.Stop();
+                win.Close();
+            });
         }
 
         private static MainWin OpenBoard(AppForm appForm, TcpListener board, out TcpClient connection)
