@@ -64,9 +64,10 @@ namespace ValreVo.Tests
         }
 
         /// <summary>
-        /// Runs a test with a device behind a pseudo-terminal: socat, on its standard input and output.
+        /// Runs a test with an RS-232 window that has sent its first query to a device behind a
+        /// pseudo-terminal: socat, on its standard input and output.
         /// </summary>
-        private static void WithSerialDevice(Action<string, Process> test)
+        private static void WithRs232Window(Action<MainWin, Process> test)
         {
             string tty = Path.Combine(Path.GetTempPath(), "ttyValreVoTest" + Guid.NewGuid().ToString("N"));
             ProcessStartInfo start = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + tty + " STDIO");
@@ -78,7 +79,11 @@ namespace ValreVo.Tests
                 try
                 {
                     WaitFor(() => File.Exists(tty));
-                    test(tty, device);
+                    MainWin win = new MainWin(null, tty, null);
+                    win.Show();
+                    Assert.Equal("?gui1\r", ReceiveLine(device.StandardOutput.BaseStream));
+                    test(win, device);
+                    win.Close();
                 }
                 finally
                 {
@@ -90,30 +95,22 @@ namespace ValreVo.Tests
         [Fact]
         public void Rs232WindowSendsTheQueryCycleAndParsesTheReplies()
         {
-            WithSerialDevice((tty, device) =>
+            WithRs232Window((win, device) =>
             {
-                MainWin win = new MainWin(null, tty, null);
-                win.Show();
-                Assert.Equal("?gui1\r", ReceiveLine(device.StandardOutput.BaseStream));
-
                 Send(device.StandardInput.BaseStream, "\r?GUI1=0*0*2*1*2.10*1.4\r\r1.?LP=12.5\r");
                 WaitFor(() => win.LaserA.LaserPower == 12.5);
                 Assert.Equal(1, win.MyMultiLaser.LaserAType);
                 Assert.Equal(2, win.MyMultiLaser.LaserBType);
                 Assert.Equal("?gui2\r", ReceiveLine(device.StandardOutput.BaseStream));
-                win.Close();
             });
         }
 
         [Fact]
         public void Rs232TellsTheUserOnceOnTheWindowsThreadThatTheConnectionWasLost()
         {
-            WithSerialDevice((tty, device) =>
+            WithRs232Window((win, device) =>
             {
-                MainWin win = new MainWin(null, tty, null);
-                win.Show();
                 Stream commands = device.StandardOutput.BaseStream;
-                Assert.Equal("?gui1\r", ReceiveLine(commands));
                 win._STATE_0 = serialState.PERIODIC_QUERIES;
 
                 // Mono shows a message box as a form of this type; each one is noted with whether
@@ -134,7 +131,6 @@ namespace ValreVo.Tests
                 Assert.Equal("?bpt\r", ReceiveLine(commands, 30));
                 Assert.Equal(new[] { true }, messages.Values);
                 closer.Stop();
-                win.Close();
             });
         }
 
