@@ -301,6 +301,7 @@ namespace ValreVo
                     ReadPollTimer.Stop();
                     myComPort.Close();
                     myComPort.Dispose();
+                    _Status = false;
                 }
                 else
                 {

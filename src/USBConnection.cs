@@ -119,12 +119,17 @@ namespace ValreVo
                 if(RdyForCmd == true || TermMode == true)
                 {
                     // Cleared before writing so the poller's timeout covers this command until a
-                    // reply or the timeout sets it back.
+                    // reply or the timeout sets it back. A write that moves nothing sets it back at
+                    // once.
                     RdyForCmd = false;
                    
                 // Commands are always sent in lower case.
                 this.TXString = StringToSend.ToLower();
-                    writeString(TXString);
+                    if (writeString(TXString) <= 0)
+                    {
+                        RdyForCmd = true;
+                        return 0;
+                    }
                 return 1;
                 }
             }
@@ -233,6 +238,7 @@ namespace ValreVo
         private void close_USB()
         {
             EndRead();
+            UsbDevice.UsbErrorEvent -= usbErrorHandler;
             if (usbDevice != null)
             {
                 if (usbDevice.Device != null)

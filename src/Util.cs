@@ -448,9 +448,8 @@ namespace ValreVo
                     value = BitConverter.ToUInt64(bytes, 0);
                     break;
                 case "String":
-                    // Strings are decoded as ASCII here, while object2bytes encodes them with
-                    // Encoding.Default, so non-ASCII text does not survive the round trip.
-                    value = Encoding.ASCII.GetString(bytes);
+                    // Strings are decoded with Encoding.Default, as object2bytes encodes them.
+                    value = Encoding.Default.GetString(bytes);
                     break;
                 case "Boolean":
                     value = BitConverter.ToBoolean(bytes, 0);
@@ -462,11 +461,11 @@ namespace ValreVo
                     value = new TimeSpan(0, 0, (int)BitConverter.ToUInt32(bytes, 0));
                     break;
                 case "IPAddress":
-                    // The caller's array is reversed in place before the IPAddress is built,
-                    // because addresses are stored in reverse byte order; object2bytes reverses
-                    // them back.
-                    Array.Reverse(bytes);
-                    value = new IPAddress(bytes);
+                    // A reversed copy of the caller's array builds the IPAddress, because
+                    // addresses are stored in reverse byte order; object2bytes reverses them back.
+                    byte[] address = (byte[])bytes.Clone();
+                    Array.Reverse(address);
+                    value = new IPAddress(address);
                     break;
                 default:
                     value = null;

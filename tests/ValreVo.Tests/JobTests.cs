@@ -92,6 +92,37 @@ namespace ValreVo.Tests
             }
         }
 
+        /// <summary>
+        /// Mono shows a message box as a form of this type; each one is noted with whether it is
+        /// on this thread, then closed.
+        /// </summary>
+        private static System.Windows.Forms.Timer CloseMessageBoxes(Dictionary<Form, bool> messages)
+        {
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (sender, e) =>
+            {
+                foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && !messages.ContainsKey(f)).ToList())
+                {
+                    messages[message] = !message.InvokeRequired;
+                    message.BeginInvoke((MethodInvoker)message.Close);
+                }
+            };
+            closer.Start();
+            return closer;
+        }
+
+        [Fact]
+        public void Rs232PortThatCannotBeOpenedIsReportedAndItsWindowCloses()
+        {
+            Dictionary<Form, bool> messages = new Dictionary<Form, bool>();
+            System.Windows.Forms.Timer closer = CloseMessageBoxes(messages);
+            MainWin win = new MainWin(null, Path.Combine(Path.GetTempPath(), "ttyValreVoMissing"), null);
+            win.Show();
+            WaitFor(() => win.IsDisposed);
+            closer.Stop();
+            Assert.Single(messages);
+        }
+
         [Fact]
         public void Rs232WindowSendsTheQueryCycleAndParsesTheReplies()
         {
@@ -113,19 +144,8 @@ namespace ValreVo.Tests
                 Stream commands = device.StandardOutput.BaseStream;
                 win._STATE_0 = serialState.PERIODIC_QUERIES;
 
-                // Mono shows a message box as a form of this type; each one is noted with whether
-                // it is on this thread, then closed.
                 Dictionary<Form, bool> messages = new Dictionary<Form, bool>();
-                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-                closer.Tick += (sender, e) =>
-                {
-                    foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && !messages.ContainsKey(f)).ToList())
-                    {
-                        messages[message] = !message.InvokeRequired;
-                        message.BeginInvoke((MethodInvoker)message.Close);
-                    }
-                };
-                closer.Start();
+                System.Windows.Forms.Timer closer = CloseMessageBoxes(messages);
                 WaitFor(() => messages.Count > 0, 30);
                 Assert.Equal("?gui2\r", ReceiveLine(commands));
                 Assert.Equal("?bpt\r", ReceiveLine(commands, 30));
