@@ -47,7 +47,7 @@ namespace ValreVo
         private byte[] TXBytes = new byte[READ_SIZE];
         private string DATA = string.Empty;
         private string COMMAND = string.Empty;
-        private static int myLaserIdCount = 0;
+        private static int readThreadCount = 0;
         private static readonly ILog log = LogManager.GetLogger(typeof(USBConnection));
         #endregion // USB connection
 
@@ -426,7 +426,7 @@ namespace ValreVo
             this.readThread = new Thread(UsbRead);
             // The static counter gives each connection's thread its own name, such as USBRead_0
             // and USBRead_1.
-            this.readThread.Name = "USBRead_" + (myLaserIdCount ++);
+            this.readThread.Name = "USBRead_" + (readThreadCount ++);
             this.readThread.IsBackground = true;
             reading = true;
 
@@ -456,10 +456,8 @@ namespace ValreVo
         private void UsbRead()
         {
             byte tog;
-            byte[] clr;
-            byte[] TogBytes = { 0 };
+            byte[] clr = { 0 };
             tog = 0;
-            clr = TogBytes;
 
             if (this.usbDevice == null || !this.usbDevice.Device.IsOpen)
             {
@@ -608,31 +606,28 @@ namespace ValreVo
         private void USB_DataReceived(object sender, DataReceivedEventArgs e)
         {
             String dataRx;
-            byte [] tmpData;
-            char tmpdata;
+            char RXByteAsChar;
             
             {
-                byte[] data = e.data;
-                dataRx = Util.bytes2string(data);
-                tmpData = e.data;
+                dataRx = Util.bytes2string(e.data);
 
                
-                        if (e.VR == 0xA1)
+                        if (e.VR == (byte)VRParams.Get_Response)
                         {
                             if (e.data.Length > 0)
                             {
                                 // reply state machine
-                                MyAppWin.updateRXText(Convert.ToString(dataRx));//update gui
+                                MyAppWin.updateRXText(dataRx);//update gui
                                 for (int i = 0; i < e.data.Length; i++)
                                 {
-                                    tmpdata = (char)tmpData[i];
+                                    RXByteAsChar = (char)e.data[i];
                                     
                                         switch (RXSTATE)
                                         {
                                             case rxState.WAIT_FOR_BEG_SENTENCE:
                                                 // A reply begins at a carriage return. Bytes before
                                                 // the first one are dropped.
-                                                if (tmpdata == '\r')
+                                                if (RXByteAsChar == '\r')
                                                 {
                                                     RXSTATE = rxState.RX_CMD_BYTES_WAIT_FOR_EQUAL_CHAR;
                                                 }
@@ -643,13 +638,13 @@ namespace ValreVo
                                                 break;
 
                                             case rxState.RX_CMD_BYTES_WAIT_FOR_EQUAL_CHAR:
-                                                if (tmpdata == '=')
+                                                if (RXByteAsChar == '=')
                                                 {
                                                     RXSTATE = rxState.RX_DATA_WAIT_FOR_END_OF_MSG;
                                                 }
                                                 else
                                                 {
-                                                    COMMAND += tmpdata;
+                                                    COMMAND += RXByteAsChar;
                                                     RXSTATE = rxState.RX_CMD_BYTES_WAIT_FOR_EQUAL_CHAR;
                                                     // When the collected command text contains
                                                     // "Jalrilia", the parser resets and is marked ready
@@ -670,7 +665,7 @@ namespace ValreVo
                                                 // A carriage return ends the value. RdyForCmd is set
                                                 // before parsing, so the next command may go out
                                                 // while this reply is still being handled.
-                                                if (tmpdata == '\r')
+                                                if (RXByteAsChar == '\r')
                                                 {
                                                     RXSTATE = rxState.WAIT_FOR_BEG_SENTENCE;
                                                     //Update USB buffer
@@ -687,7 +682,7 @@ namespace ValreVo
                                                 else
                                                 {
 
-                                                    DATA += tmpdata;
+                                                    DATA += RXByteAsChar;
                                                     RXSTATE = rxState.RX_DATA_WAIT_FOR_END_OF_MSG;
 
                                                 }
