@@ -39,10 +39,7 @@ namespace ValreVo
             // Only the part before the first '.' is kept; "12.75" gives "12" and ".5" gives an
             // empty string, with no rounding.
             Char[] delimiters = new Char[] { '.' };
-            string[] subStrings = new string[4];
-
-            // Split allocates its own array, so the four-element array created above is not used.
-            subStrings = inString.Split(delimiters);
+            string[] subStrings = inString.Split(delimiters);
             return subStrings[0];
         }
 
@@ -530,7 +527,7 @@ namespace ValreVo
                     bytes = BitConverter.GetBytes((Boolean)value);
                     break;
                 case "DateTime":
-                    bytes = BitConverter.GetBytes((UInt32)TimeToUnix((DateTime)value));
+                    bytes = BitConverter.GetBytes(TimeToUnix((DateTime)value));
                     break;
                 case "TimeSpan":
                     // Fractional seconds are dropped and a negative span does not convert to a
