@@ -581,7 +581,7 @@ namespace ValreVo
             int value = myLaser.FaultStatus;
             int i;
             
-             byte[] Test = new byte[16];
+             byte[] bits = new byte[16];
 
             for (i = 15; i >= 0; i--) {
 
@@ -589,13 +589,13 @@ namespace ValreVo
                 // i = 4 passes, and the remainder drops to 0.
                 if (Math.Pow(2, i) <= value && Math.Pow(2, i + 1) >= value) {
                     value -= (int)Math.Pow(2, i);
-                    Test[i] = 1;
+                    bits[i] = 1;
                 }
                 else {
-                    Test[i] = 0;
+                    bits[i] = 0;
                 }
             }
-            if (Test[4] == 1) {
+            if (bits[4] == 1) {
                     return (0);
             }
             else {
@@ -609,8 +609,8 @@ namespace ValreVo
         /// </summary>
         public void parseOP1(string Input)
         {
-            int binaryString = 0;
-            byte[] bytearray = new byte[16];
+            int binaryValue = 0;
+            byte[] bytearray;
 
             //convert the string to an array of bytes
             bytearray = System.Text.Encoding.ASCII.GetBytes(Input);
@@ -621,21 +621,21 @@ namespace ValreVo
             // would overflow the int when it is added up.
             for (int k = 0; k < Input.Length; ++k)
             {
-                //if the kth bit is a 1 add 2^k to the int binaryString
+                //if the kth bit is a 1 add 2^k to binaryValue
                 if (bytearray[k] == '1')
-                    binaryString += (int)Math.Pow(2, k);
+                    binaryValue += (int)Math.Pow(2, k);
             }
 
-            //ex: if binaryString was 211 XX11010011 now has the following variables
-            myLaser.EmissionStatus = (1 & binaryString);             //=1
-            myLaser.LaserDriveMode = (2 & binaryString) >> 1;        //=1
-            myLaser.ExternPwrCtrl = (4 & binaryString) >> 2;         //=0
-            myLaser.DigitalMod = (8 & binaryString) >> 3;            //=0
-            myLaser.TECOn = (16 & binaryString) >> 4;                //=1
-            myLaser.Delay = (32 & binaryString) >> 5;                //=0
+            //ex: if binaryValue was 211 XX11010011 now has the following variables
+            myLaser.EmissionStatus = (1 & binaryValue);             //=1
+            myLaser.LaserDriveMode = (2 & binaryValue) >> 1;        //=1
+            myLaser.ExternPwrCtrl = (4 & binaryValue) >> 2;         //=0
+            myLaser.DigitalMod = (8 & binaryValue) >> 3;            //=0
+            myLaser.TECOn = (16 & binaryValue) >> 4;                //=1
+            myLaser.Delay = (32 & binaryValue) >> 5;                //=0
             // Bits 10 to 15 hold the operating mode as a six-bit number; bits 6 to 9 are not used,
             // so "110000000000" gives OpMode 3.
-            myLaser.OpMode = (0b1111110000000000 & binaryString) >> 10; //=0
+            myLaser.OpMode = (0b1111110000000000 & binaryValue) >> 10; //=0
         }
         /// <summary>
         /// A five-field reply carries set and actual power, set and actual current, and pulse
@@ -700,8 +700,8 @@ namespace ValreVo
         /// </summary>
         public void parseOP4(string Input)
         {
-            int binaryString = 0;
-            byte[] bytearray = new byte[16];
+            int binaryValue = 0;
+            byte[] bytearray;
             string[] OP4elems;
             string[] delim;
 
@@ -721,19 +721,19 @@ namespace ValreVo
                 // methods have to be changed together.
                 for (int k = 0; k < OP4elems[0].Length; ++k)
                 {
-                    //if the kth bit is a 1 add 2^k to the int binaryString
+                    //if the kth bit is a 1 add 2^k to binaryValue
                     if (bytearray[k] == '1')
-                        binaryString += (int)Math.Pow(2, k);
+                        binaryValue += (int)Math.Pow(2, k);
                 }
 
-                //ex: if binaryString was 211 XX11010011 now has the following variables
-                myLaser.EmissionStatus = (1 & binaryString);
-                myLaser.LaserDriveMode = (2 & binaryString) >> 1;
-                myLaser.ExternPwrCtrl = (4 & binaryString) >> 2;
-                myLaser.DigitalMod = (8 & binaryString) >> 3;
-                myLaser.TECOn = (16 & binaryString) >> 4;
-                myLaser.Delay = (32 & binaryString) >> 5;
-                myLaser.OpMode = (0b1111110000000000 & binaryString) >> 10;
+                //ex: if binaryValue was 211 XX11010011 now has the following variables
+                myLaser.EmissionStatus = (1 & binaryValue);
+                myLaser.LaserDriveMode = (2 & binaryValue) >> 1;
+                myLaser.ExternPwrCtrl = (4 & binaryValue) >> 2;
+                myLaser.DigitalMod = (8 & binaryValue) >> 3;
+                myLaser.TECOn = (16 & binaryValue) >> 4;
+                myLaser.Delay = (32 & binaryValue) >> 5;
+                myLaser.OpMode = (0b1111110000000000 & binaryValue) >> 10;
             }
         }
     }
